@@ -9,6 +9,21 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
     public class RootProject
     {
         /// <summary>
+        /// Measurement unit of a text value.
+        /// </summary>
+        public const int StandardStringUnit = 0;
+
+        /// <summary>
+        /// Measurement unit of an airflow in liters per second.
+        /// </summary>
+        public const int StandardLitersPerSecondUnit = 1;
+
+        /// <summary>
+        /// Measurement unit of a plain decimal value, such as a pressure drop in pascals.
+        /// </summary>
+        public const int StandardDecimalValueUnit = 2;
+
+        /// <summary>
         /// Gets or sets the project identifier.
         /// </summary>
         /// <value>
