@@ -6,7 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using BelviLix.Plugins.Dalvivia.ConnectionModule;
 using Dalvivia.Configurator;
-using Newtonsoft.Json;
+using Progman.WPFAPI.Utils;
 using Xunit;
 
 namespace Dalvivia.ConnectionModule.Tests
@@ -74,7 +74,7 @@ namespace Dalvivia.ConnectionModule.Tests
                 string ahuId = Post<RootProject>(server, "Project/" + projectId + "/Ahu", string.Empty).AhuId;
                 Group group = new Group();
                 group.Properties.AddRange(InputKeys.Select((key, i) => new Property { Key = key, Value = oldInputs[i] }));
-                Post<RootAhu>(server, "Ahu/" + ahuId, JsonConvert.SerializeObject(group));
+                Post<RootAhu>(server, "Ahu/" + ahuId, JSonSerializeUtils.SerializeObject(group));
 
                 DalviviaWebApplicationViewModel viewModel = CreateViewModel(server, "open", DrawingInputs);
                 viewModel.ProjectID = projectId;
@@ -137,7 +137,7 @@ namespace Dalvivia.ConnectionModule.Tests
         {
             using (WebClient client = new WebClient())
             {
-                return JsonConvert.DeserializeObject<T>(client.DownloadString(server.Url + "api/" + resource));
+                return JSonSerializeUtils.DeserializeObject<T>(client.DownloadString(server.Url + "api/" + resource));
             }
         }
 
@@ -145,7 +145,7 @@ namespace Dalvivia.ConnectionModule.Tests
         {
             using (WebClient client = new WebClient())
             {
-                return JsonConvert.DeserializeObject<T>(client.UploadString(server.Url + "api/" + resource, body));
+                return JSonSerializeUtils.DeserializeObject<T>(client.UploadString(server.Url + "api/" + resource, body));
             }
         }
 

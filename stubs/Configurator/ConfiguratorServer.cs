@@ -15,7 +15,7 @@ using System.Xml;
 using BelviLix.Plugins.Dalvivia.ConnectionModule;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
-using Newtonsoft.Json;
+using Progman.WPFAPI.Utils;
 
 namespace Dalvivia.Configurator
 {
@@ -170,7 +170,7 @@ namespace Dalvivia.Configurator
         {
             using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
             {
-                return JsonConvert.DeserializeObject<Group>(reader.ReadToEnd());
+                return JSonSerializeUtils.DeserializeObject<Group>(reader.ReadToEnd());
             }
         }
 
@@ -233,7 +233,7 @@ namespace Dalvivia.Configurator
 
         private static void SendJson(HttpListenerResponse response, object value)
         {
-            Send(response, 200, "application/json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value)));
+            Send(response, 200, "application/json", Encoding.UTF8.GetBytes(JSonSerializeUtils.SerializeObject(value)));
         }
 
         private static void Send(HttpListenerResponse response, int status, string contentType, byte[] body)
