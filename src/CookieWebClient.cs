@@ -78,10 +78,17 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         private string GetGlobalCookies(string uri)
         {
             // Buffer of 1024 chars, updated in place by the call. If the cookies do not fit, the
-            // call fails and null is returned.
+            // call fails and reports the size they need, so it is asked again with that size.
             uint datasize = 1024;
             StringBuilder cookieData = new StringBuilder((int)datasize);
-            if (InternetGetCookieEx(uri, null, cookieData, ref datasize, InternetCookieHTTPonly, System.IntPtr.Zero) && cookieData.Length > 0)
+            bool found = InternetGetCookieEx(uri, null, cookieData, ref datasize, InternetCookieHTTPonly, System.IntPtr.Zero);
+            if (!found && datasize > cookieData.Capacity)
+            {
+                cookieData = new StringBuilder((int)datasize);
+                found = InternetGetCookieEx(uri, null, cookieData, ref datasize, InternetCookieHTTPonly, System.IntPtr.Zero);
+            }
+
+            if (found && cookieData.Length > 0)
             {
                 // WinINet gives "a=1; b=2", while SetCookies expects a comma-separated list like
                 // "a=1, b=2".
