@@ -43,8 +43,8 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         /// <returns>Dimensioned AHU project</returns>
         public override AhuProject OpenDimensioningSoftware(AhuProject projectIn, CustomerData customerData, ConnectionMode mode, out bool? retVal, string specialName = "", string specialValue = "", bool callerIsRevitPlugin = false)
         {
-            // Stays true when ShowDialog throws Win32Exception, so the caller then gets a null
-            // project together with retVal true.
+            // Set to false when ShowDialog throws Win32Exception, so the caller does not take the
+            // null project for a result.
             retVal = true;
 
             DalviviaWebApplicationViewModel viewModel = new DalviviaWebApplicationViewModel(customerData.ApplicationName, callerIsRevitPlugin);
@@ -126,6 +126,7 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
             }
             catch (Win32Exception)
             {
+                retVal = false;
                 return null;
             }
 
@@ -139,6 +140,11 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                 return null;
 
             AhuProject ahuProject = AhuProject.DeserializeAhusAndComponents(viewModel.DownloadingResults, knownTypes);
+            if (ahuProject == null)
+            {
+                retVal = false;
+                return null;
+            }
 
             ahuProject.SelectedAhuID = viewModel.AhuID;
 
