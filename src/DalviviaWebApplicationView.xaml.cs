@@ -52,7 +52,8 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
 
         public void NavigateToAddress()
         {
-            this.webBrowser.Navigate(new Uri(this.dalviviaVM.Address), string.Empty, null, "Content-Type: application/x-www-form-urlencoded");
+            // Called from the login polling as well, so the browser is driven on its own thread.
+            this.Dispatcher.Invoke(() => this.webBrowser.Navigate(new Uri(this.dalviviaVM.Address), string.Empty, null, "Content-Type: application/x-www-form-urlencoded"));
         }
 
         private void Continue_Click(object sender, RoutedEventArgs e)

@@ -429,10 +429,11 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
             }
             else
             {
-                this.ProjectID = this.GetProjectID(this.Browser.Url.AbsoluteUri);
+                string browserAddress = this.GetBrowserAddress();
+                this.ProjectID = this.GetProjectID(browserAddress);
                 if (!string.IsNullOrEmpty(this.ProjectID) && this.Browser != null)
                 {
-                    using (CookieWebClient client = new CookieWebClient(this.Browser.Url.AbsoluteUri))
+                    using (CookieWebClient client = new CookieWebClient(browserAddress))
                     {
                         try
                         {
@@ -451,7 +452,7 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                                     }
                                     else
                                     {
-                                        this.AhuID = this.GetAhuID(this.Browser.Url.AbsoluteUri);
+                                        this.AhuID = this.GetAhuID(browserAddress);
                                         this.IsContinueButtonEnabled = rootProject.IsProjectCalculated;
                                     }
 
@@ -656,7 +657,12 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                 }
                 catch (Exception)
                 {
-
+                    // Polling has stopped once the login was seen, so a failed create or update
+                    // is told to the user instead of being retried.
+                    if (this.UserLoggedIn)
+                    {
+                        System.Windows.Forms.MessageBox.Show("The air handling unit could not be created or updated in the Dalvivia Configurator.", this.applicationName);
+                    }
                 }
             }
         }
@@ -675,12 +681,20 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
 
         private bool CheckOpenedPage()
         {
-            if (!this.Browser.Url.AbsoluteUri.ToLower().Contains("results"))
+            if (!this.GetBrowserAddress().ToLower().Contains("results"))
             {
                 return false;
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Reads the browser's address on the browser's own thread, as the polling runs on another.
+        /// </summary>
+        private string GetBrowserAddress()
+        {
+            return (string)this.Browser.Invoke(new Func<string>(() => this.Browser.Url.AbsoluteUri));
         }
         /// <summary>
         /// Returns an empty group when every input is empty or "0", which callers treat as nothing
