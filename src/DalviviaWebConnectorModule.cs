@@ -43,8 +43,8 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         /// <returns>Dimensioned AHU project</returns>
         public override AhuProject OpenDimensioningSoftware(AhuProject projectIn, CustomerData customerData, ConnectionMode mode, out bool? retVal, string specialName = "", string specialValue = "", bool callerIsRevitPlugin = false)
         {
-            // Set to false when ShowDialog throws Win32Exception, so the caller does not take the
-            // null project for a result.
+            // Set to false when ShowDialog throws Win32Exception or the results give no project, so
+            // the caller does not take the null project for a result.
             retVal = true;
 
             DalviviaWebApplicationViewModel viewModel = new DalviviaWebApplicationViewModel(customerData.ApplicationName, callerIsRevitPlugin);
