@@ -67,7 +67,7 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
             if (request == null)
                 return base.GetWebRequest(address);
             request.CookieContainer = CookieContainer;
-            return (WebRequest)request;
+            return request;
         }
 
         /// <summary>
