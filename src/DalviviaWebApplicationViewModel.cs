@@ -102,9 +102,9 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
 
                 string version = string.Empty;
 
-                if (BelviLix.Plugins.Dalvivia.ConnectionModule.InstallationInfo.GetInstance() != null)
+                if (InstallationInfo.GetInstance() != null)
                 {
-                    System.Version v = BelviLix.Plugins.Dalvivia.ConnectionModule.InstallationInfo.GetInstance().GetApplicationVersion();
+                    System.Version v = InstallationInfo.GetInstance().GetApplicationVersion();
                     version = string.Format("{0}.{1}.{2}", v.Major, v.Minor, v.Build);
                 }
 
@@ -341,10 +341,10 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         private string GetProjectID(string url)
         {
             string projectID = string.Empty;
-            string seprator = "projects/";
-            if (url.ToLower().Contains(seprator))
+            string separator = "projects/";
+            if (url.ToLower().Contains(separator))
             {
-                projectID = url.Substring(url.IndexOf(seprator) + seprator.Length);
+                projectID = url.Substring(url.IndexOf(separator) + separator.Length);
                 if (projectID.Contains("/"))
                 {
                     projectID = projectID.Substring(0, projectID.IndexOf("/"));
@@ -358,18 +358,18 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         /// </summary>
         private string GetAhuID(string url)
         {
-            string aHUID = string.Empty;
-            string seprator = "unit/";
-            if (url.ToLower().Contains(seprator) && url.ToLower().Contains("results"))
+            string ahuID = string.Empty;
+            string separator = "unit/";
+            if (url.ToLower().Contains(separator) && url.ToLower().Contains("results"))
             {
-                aHUID = url.Substring(url.IndexOf(seprator) + seprator.Length);
-                if (aHUID.Contains("/"))
+                ahuID = url.Substring(url.IndexOf(separator) + separator.Length);
+                if (ahuID.Contains("/"))
                 {
-                    aHUID = aHUID.Substring(0, aHUID.IndexOf("/"));
+                    ahuID = ahuID.Substring(0, ahuID.IndexOf("/"));
                 }
             }
 
-            return aHUID;
+            return ahuID;
         }
         /// <summary>
         /// Creates a project, names it, adds one unit and posts the drawing values to it. With no
@@ -379,9 +379,9 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         {
             this.ProjectID = string.Empty;
             this.AhuID = string.Empty;
-            Group aHU = GetAhuInputValues();
+            Group ahuInputValues = GetAhuInputValues();
 
-            if (aHU != null && aHU.Properties != null && aHU.Properties.Count > 0)
+            if (ahuInputValues != null && ahuInputValues.Properties != null && ahuInputValues.Properties.Count > 0)
             {
                 // The empty body makes this a POST that asks the server for a new project.
                 string resultContent = client.UploadString(Path.Combine(this.ApiUrl, "Project"), string.Empty);
@@ -400,9 +400,9 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                     if (!string.IsNullOrEmpty(this.ProjectID) && !string.IsNullOrEmpty(this.AhuID))
                     {
                         //update ahu values
-                        string restJson = JSonSerializeUtils.SerializeObject<Group>(aHU);
+                        string restJson = JSonSerializeUtils.SerializeObject<Group>(ahuInputValues);
                         client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-                        resultContent = client.UploadString(string.Format("{0}{1}{2}", this.ApiUrl, "Ahu/", this.AhuID), "POST", restJson);
+                        client.UploadString(string.Format("{0}{1}{2}", this.ApiUrl, "Ahu/", this.AhuID), "POST", restJson);
                         this.NavigateToAddress();
                     }
                 }
@@ -548,27 +548,26 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         /// </summary>
         private void UpdateAhuProperties(CookieWebClient client)
         {
-            bool exist = this.CheckAhuExists(client);
-            if (!exist)
+            if (!this.CheckAhuExists(client))
             {
                 return;
             }
 
             if (!string.IsNullOrEmpty(this.ProjectID) && !string.IsNullOrEmpty(this.AhuID))
             {
-                Group aHU = GetAhuInputValues();
-                if (aHU != null && aHU.Properties != null && aHU.Properties.Count > 0)
+                Group ahuInputValues = GetAhuInputValues();
+                if (ahuInputValues != null && ahuInputValues.Properties != null && ahuInputValues.Properties.Count > 0)
                 {
                     if (!string.IsNullOrEmpty(this.ProjectID) && !string.IsNullOrEmpty(this.AhuID))
                     {
                         //update ahu values
-                        string restJson = JSonSerializeUtils.SerializeObject<Group>(aHU);
+                        string restJson = JSonSerializeUtils.SerializeObject<Group>(ahuInputValues);
 
                         //get ahu data before change
                         this.previousAhu = client.DownloadString(string.Format("{0}{1}{2}", this.ApiUrl, "Ahu/", this.AhuID));
 
                         client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-                        string resultContent = client.UploadString(string.Format("{0}{1}{2}", this.ApiUrl, "Ahu/", this.AhuID), "POST", restJson);
+                        client.UploadString(string.Format("{0}{1}{2}", this.ApiUrl, "Ahu/", this.AhuID), "POST", restJson);
                         this.NavigateToAddress();
                     }
                 }
@@ -704,7 +703,7 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         /// </summary>
         private Group GetAhuInputValues(int numberOfDecimalDigits = 0)
         {
-            Group proxyComponents = new Group();
+            Group ahuInputValues = new Group();
             if (!string.IsNullOrEmpty(this.AirFlowSupply_ls) && this.AirFlowSupply_ls != "0"
                 || !string.IsNullOrEmpty(this.AirFlowExtract_ls) && this.AirFlowExtract_ls != "0"
                 || !string.IsNullOrEmpty(this.PressureDropSupply_Pa) && this.PressureDropSupply_Pa != "0"
@@ -742,10 +741,10 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                     MeasurementUnit = RootProject.StandardLitersPerSecondUnit
                 };
 
-                proxyComponents.Properties.Add(airFlowSummerSupply);
-                proxyComponents.Properties.Add(airFlowWinterSupply);
-                proxyComponents.Properties.Add(airFlowSummerExtract);
-                proxyComponents.Properties.Add(airFlowWinterExtract);
+                ahuInputValues.Properties.Add(airFlowSummerSupply);
+                ahuInputValues.Properties.Add(airFlowWinterSupply);
+                ahuInputValues.Properties.Add(airFlowSummerExtract);
+                ahuInputValues.Properties.Add(airFlowWinterExtract);
 
                 //Pressure drops supply
                 decimal totalPressureDropSupply = new decimal(0);
@@ -797,12 +796,12 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                     MeasurementUnit = RootProject.StandardDecimalValueUnit
                 };
 
-                proxyComponents.Properties.Add(pressureDropSummerSupply);
-                proxyComponents.Properties.Add(pressureDropWinterSupply);
-                proxyComponents.Properties.Add(pressureDropSummerExtract);
-                proxyComponents.Properties.Add(pressureDropWinterExtract);
+                ahuInputValues.Properties.Add(pressureDropSummerSupply);
+                ahuInputValues.Properties.Add(pressureDropWinterSupply);
+                ahuInputValues.Properties.Add(pressureDropSummerExtract);
+                ahuInputValues.Properties.Add(pressureDropWinterExtract);
             }
-            return proxyComponents;
+            return ahuInputValues;
         }
         #endregion
     }
