@@ -56,12 +56,12 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
             viewModel.ApiUrl = customerData.ApiUrl;
 
             // If existing Dimensioning data (not default): Carry over calculation values
-            string value1 = string.Empty;
-            string value2 = string.Empty;
-            string value3 = string.Empty;
-            string value4 = string.Empty;
-            string value5 = string.Empty;
-            string value6 = string.Empty;
+            string airFlowSupply = string.Empty;
+            string airFlowExtract = string.Empty;
+            string pressureDropSupply = string.Empty;
+            string pressureDropExtract = string.Empty;
+            string pressureDropOutdoor = string.Empty;
+            string pressureDropExhaust = string.Empty;
             if (projectIn != null && projectIn.Ahus != null && projectIn.Ahus.Count > 0)
             {
                 // "0" and empty both count as missing, so a later AHU can fill them. Example: AHU
@@ -72,32 +72,32 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                     // This means that the ahu in focus might not have all the needed values
                     // Another ahu in the project might have the needed ones
                     // If all the checked value were found then do not fetch any more
-                    if (value1 == "0" || value1 == string.Empty)
-                        value1 = ahu.Properties.GetPropertyValue<string>("AirFlowSupply_ls", value1);
+                    if (airFlowSupply == "0" || airFlowSupply == string.Empty)
+                        airFlowSupply = ahu.Properties.GetPropertyValue<string>("AirFlowSupply_ls", airFlowSupply);
 
-                    if (value2 == "0" || value2 == string.Empty)
-                        value2 = ahu.Properties.GetPropertyValue<string>("AirFlowExtract_ls", value2);
+                    if (airFlowExtract == "0" || airFlowExtract == string.Empty)
+                        airFlowExtract = ahu.Properties.GetPropertyValue<string>("AirFlowExtract_ls", airFlowExtract);
 
-                    if (value3 == "0" || value3 == string.Empty)
-                        value3 = ahu.Properties.GetPropertyValue<string>("PressureDropSupply_Pa", value3);
+                    if (pressureDropSupply == "0" || pressureDropSupply == string.Empty)
+                        pressureDropSupply = ahu.Properties.GetPropertyValue<string>("PressureDropSupply_Pa", pressureDropSupply);
 
-                    if (value4 == "0" || value4 == string.Empty)
-                        value4 = ahu.Properties.GetPropertyValue<string>("PressureDropExtract_Pa", value4);
+                    if (pressureDropExtract == "0" || pressureDropExtract == string.Empty)
+                        pressureDropExtract = ahu.Properties.GetPropertyValue<string>("PressureDropExtract_Pa", pressureDropExtract);
 
-                    if (value5 == "0" || value5 == string.Empty)
-                        value5 = ahu.Properties.GetPropertyValue<string>("PressureDropOutdoor_Pa", value5);
+                    if (pressureDropOutdoor == "0" || pressureDropOutdoor == string.Empty)
+                        pressureDropOutdoor = ahu.Properties.GetPropertyValue<string>("PressureDropOutdoor_Pa", pressureDropOutdoor);
 
-                    if (value6 == "0" || value6 == string.Empty)
-                        value6 = ahu.Properties.GetPropertyValue<string>("PressureDropExhaust_Pa", value6);
+                    if (pressureDropExhaust == "0" || pressureDropExhaust == string.Empty)
+                        pressureDropExhaust = ahu.Properties.GetPropertyValue<string>("PressureDropExhaust_Pa", pressureDropExhaust);
                 }
             }
 
-            viewModel.AirFlowSupply_ls = value1;
-            viewModel.AirFlowExtract_ls = value2;
-            viewModel.PressureDropSupply_Pa = value3;
-            viewModel.PressureDropExtract_Pa = value4;
-            viewModel.PressureDropOutdoor_Pa = value5;
-            viewModel.PressureDropExhaust_Pa = value6;
+            viewModel.AirFlowSupply_ls = airFlowSupply;
+            viewModel.AirFlowExtract_ls = airFlowExtract;
+            viewModel.PressureDropSupply_Pa = pressureDropSupply;
+            viewModel.PressureDropExtract_Pa = pressureDropExtract;
+            viewModel.PressureDropOutdoor_Pa = pressureDropOutdoor;
+            viewModel.PressureDropExhaust_Pa = pressureDropExhaust;
 
             viewModel.SpecialName = specialName;
             viewModel.SpecialValue = specialValue;
