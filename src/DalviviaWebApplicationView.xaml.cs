@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
-using System.Windows.Interop;
 using System.ComponentModel;
 
 namespace BelviLix.Plugins.Dalvivia.ConnectionModule
@@ -98,15 +97,10 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         }
 
         /// <summary>
-        /// Maximizes when any attached screen is smaller than the 1200x800 window. The handle is
-        /// not yet created here, so the screen variable is unused.
+        /// Maximizes when any attached screen is smaller than the 1200x800 window.
         /// </summary>
         private void SetWindowSize()
         {
-            var windowInteropHelper = new WindowInteropHelper(this);
-
-            Screen screen = Screen.FromHandle(windowInteropHelper.Handle);
-        
             foreach (Screen scn in Screen.AllScreens)
             {
                 if (scn.Bounds.Width < this.window.Width || scn.Bounds.Height < this.window.Height)
