@@ -12,10 +12,10 @@ using Xunit;
 namespace Dalvivia.ConnectionModule.Tests
 {
     /// <summary>
-    /// The view model's jobs against the configurator stand-in, with a recording view in place of
+    /// The view model against the configurator stand-in, with a recording view in place of
     /// the WPF view, which doesn't run here.
     /// </summary>
-    public class ViewModelJobsTests
+    public class DalviviaWebApplicationViewModelTests
     {
         private static readonly string[] InputKeys =
         {
